@@ -2,7 +2,6 @@ using org.dmxc.lumos;
 using org.dmxc.lumos.Kernel.Beat;
 using org.dmxc.lumos.Kernel.Input;
 using org.dmxc.lumos.Kernel.Plugin;
-using org.dmxc.lumos.Kernel.Program;
 using org.dmxc.lumos.Kernel.Settings;
 using System;
 
