@@ -278,7 +278,7 @@ namespace BeatSyncPlugin
             if (args.PropertyName == "BeatSyncPlugin.BPM")
             {
                 object BPM = args.NewValue;
-                Kern.setBPM(Convert.ToDouble(BPM));
+                Input.setBPM(Convert.ToDouble(BPM));
             }
             else if (args.PropertyName == "BeatSyncPlugin.RelBPM")
             {
