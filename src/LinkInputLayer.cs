@@ -101,8 +101,9 @@ namespace BeatSyncPlugin
         public void setBPM(double BPM)
         {
             // loopbreak1 starts false, so the first call after each written-back tempo
-            // notification only arms the flag and does not reach the kernel.
-            if (loopbreak1)
+            // notification only arms the flag and does not reach the kernel. Nor does the kernel's
+            // own tempo as the setting holds it, rounded, so a fractional session tempo stays.
+            if (loopbreak1 && BPM != Convert.ToInt32(Kern.getBPM()))
             {
                 // Suppresses the setting write-back for the notification this change will cause.
                 loopbreak2 = false;
@@ -263,7 +264,7 @@ namespace BeatSyncPlugin
                 Input.stratBeat();
 
                 // Loads the kernel's current tempo into the user setting. This raises
-                // SettingChanged, which sends the value back to the kernel.
+                // SettingChanged, and setBPM does not send the kernel its own tempo back.
                 SettingManager.setSetting(ESettingsType.USER, "BeatSyncPlugin.BPM", Convert.ToInt32(Kern.getBPM()));
                 Log.Info("fully startet up.", new object[0]);
             }

@@ -67,15 +67,16 @@ namespace Tests
             Assert.Equal(544.19, Channel("Relativ Beats per Minute").Value, 2);
         }
 
-        // The first tempo change from the session after start-up, and it must not be sent back to it.
+        // The first tempo change from the session after start-up, and it must not be sent back to it,
+        // rounded as the setting holds it.
         [Fact]
         public void B_TempoFromTheSessionReachesSettingAndChannel()
         {
-            Peer.setBPM(140);
+            Peer.setBPM(140.4);
             Assert.True(Eventually(() => Setting("BeatSyncPlugin.BPM") == 140));
-            Assert.Equal(577.33, Channel("Relativ Beats per Minute").Value, 2);
+            Assert.Equal(577.94, Channel("Relativ Beats per Minute").Value, 2);
             Thread.Sleep(500);
-            Assert.Equal(140, Peer.getBPM());
+            Assert.Equal(140.4, Peer.getBPM(), 3);
         }
 
         [Fact]
@@ -120,6 +121,23 @@ namespace Tests
             double beats = layer.Channels[0].Value;
             Thread.Sleep(1000);
             Assert.Equal(beats, layer.Channels[0].Value);
+        }
+
+        // Alone at a restart, the plug-in must keep the session's fractional tempo for the next peer.
+        [Fact]
+        public void H_RestartKeepsAFractionalSessionTempo()
+        {
+            Plugin.startup();
+            Peer.setBPM(133.3);
+            Assert.True(Eventually(() => Setting("BeatSyncPlugin.BPM") == 133));
+            Plugin.shutdown();
+            Peer.enable(false);
+            Plugin.startup();
+            Thread.Sleep(1000);
+            Peer.enable(true);
+            Assert.True(Eventually(() => Peer.getNumClient() == 1));
+            Thread.Sleep(500);
+            Assert.Equal(133.3, Peer.getBPM(), 2);
         }
     }
 }
