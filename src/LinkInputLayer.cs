@@ -268,9 +268,9 @@ namespace BeatSyncPlugin
                 SettingManager.setSetting(ESettingsType.USER, "BeatSyncPlugin.BPM", Convert.ToInt32(Kern.getBPM()));
                 Log.Info("fully startet up.", new object[0]);
             }
-            catch
+            catch (Exception e)
             {
-                Log.Error("not startet!", new object[0]);
+                Log.Error("not startet!", e, new object[0]);
             }
         }
 

@@ -6,7 +6,7 @@ namespace LumosLIB.Kernel.Log
     public interface ILumosLog
     {
         void Info(string message, object[] args);
-        void Error(string message, object[] args);
+        void Error(string message, Exception e, object[] args);
         void Fatal(string message, Exception e, object[] args);
     }
 
@@ -19,7 +19,7 @@ namespace LumosLIB.Kernel.Log
         public static ILumosLog getInstance(Type type) { return new LumosLogger(type.Name); }
 
         public void Info(string message, object[] args) { Write("INFO", message); }
-        public void Error(string message, object[] args) { Write("ERROR", message); }
+        public void Error(string message, Exception e, object[] args) { Write("ERROR", message + " " + e); }
         public void Fatal(string message, Exception e, object[] args) { Write("FATAL", message + " " + e); }
 
         private void Write(string level, string message) { Console.WriteLine(level + " " + Name + ": " + message); }
