@@ -115,7 +115,7 @@ namespace BeatSyncPlugin
             }
         }
 
-        public void stratBeat()
+        public void startBeat()
         {
             Kern.enable(true);
 
@@ -189,7 +189,7 @@ namespace BeatSyncPlugin
     public class BeatSyncPlugin : KernelPluginBase
     {
 
-        private const string ConstPlugninName = "BeatSyncPlugin";
+        private const string ConstPluginName = "BeatSyncPlugin";
         
         private static readonly ILumosLog Log = LumosLogger.getInstance(typeof(BeatSyncPlugin));
 
@@ -261,7 +261,7 @@ namespace BeatSyncPlugin
                 // Sets the factor before the kernel is enabled, so the first tempo report already
                 // uses it.
                 Input.relBPM = SettingManager.getSetting<int>(ESettingsType.USER, "BeatSyncPlugin.RelBPM");
-                Input.stratBeat();
+                Input.startBeat();
 
                 // Loads the kernel's current tempo into the user setting. This raises
                 // SettingChanged, and setBPM does not send the kernel its own tempo back.
