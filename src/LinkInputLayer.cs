@@ -74,8 +74,8 @@ namespace BeatSyncPlugin
             Beat.IncrementBeat();
         }
 
-        private bool loopbreak1 = false;
-        private bool loopbreak2 = true;
+        private bool passSettingToKern = false;
+        private bool writeTempoToSetting = true;
         private void BPMCall()
         {
             double bpm = Kern.getBPM();
@@ -87,31 +87,31 @@ namespace BeatSyncPlugin
             Log.Info("Neuer BPM-Wert " + bpm.ToString() + " " + x.ToString(), new object[0]);
             // Writing the setting raises SettingChanged, and the plugin's handler passes it back
             // to Kern.setBPM.
-            if (loopbreak2)
+            if (writeTempoToSetting)
             {
-                loopbreak1 = false;
+                passSettingToKern = false;
                 SettingsManager.getInstance().setSetting(ESettingsType.USER, "BeatSyncPlugin.BPM", Convert.ToInt32(bpm));
             }
             else
             {
-                loopbreak2 = true;
+                writeTempoToSetting = true;
             }
         }
 
         public void setBPM(double BPM)
         {
-            // loopbreak1 starts false, so the first call after each written-back tempo
+            // passSettingToKern starts false, so the first call after each written-back tempo
             // notification only arms the flag and does not reach the kernel. Nor does the kernel's
             // own tempo as the setting holds it, rounded, so a fractional session tempo stays.
-            if (loopbreak1 && BPM != Convert.ToInt32(Kern.getBPM()))
+            if (passSettingToKern && BPM != Convert.ToInt32(Kern.getBPM()))
             {
                 // Suppresses the setting write-back for the notification this change will cause.
-                loopbreak2 = false;
+                writeTempoToSetting = false;
                 Kern.setBPM(BPM);
             }
             else
             {
-                loopbreak1 = true;
+                passSettingToKern = true;
             }
         }
 
