@@ -137,7 +137,7 @@ namespace BeatSyncPlugin
                 // channel.
                 if ((value >= 20) && (value <= 999))
                 {    
-                    RelBPM = 100 / (value);
+                    RelBPM = 100 / value;
                     // Pushes the new scaled tempo to the channel right away. This also happens
                     // before the kernel is enabled.
                     BPMCall();
@@ -278,21 +278,19 @@ namespace BeatSyncPlugin
         {
             if (args.PropertyName == "BeatSyncPlugin.BPM")
             {
-                object BPM = args.NewValue;
-                Input.setBPM(Convert.ToDouble(BPM));
+                Input.setBPM(Convert.ToDouble(args.NewValue));
             }
             else if (args.PropertyName == "BeatSyncPlugin.RelBPM")
             {
-                object BPM = args.NewValue;
                 // Passes through relBPM's range check, so out-of-range values have no effect.
-                Input.relBPM = Convert.ToInt32(BPM);
+                Input.relBPM = Convert.ToInt32(args.NewValue);
             }
         }
 
         private void PrintNumClients()
         {
             Log.Info(String.Format("There are {0} Link Clients connected",
-                            Convert.ToString(Kern.getNumClient())), new object[0]);
+                            Kern.getNumClient()), new object[0]);
         }
  
     }
