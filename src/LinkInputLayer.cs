@@ -219,10 +219,10 @@ namespace BeatSyncPlugin
             Kern = new LinkKern();
             Input = new LinkInputLayer(Kern, InputManager.SessionName);
 
-            SettingsMetadata LRelMetadata = new SettingsMetadata(ESettingsRegisterType.USER, "General", 
+            SettingsMetadata RelBPMMetadata = new SettingsMetadata(ESettingsRegisterType.USER, "General", 
                 "Relativ Beats per Minute", "BeatSyncPlugin.RelBPM", "<Description>", null);
-            LRelMetadata.Min = 50;
-            LRelMetadata.Max = 200;
+            RelBPMMetadata.Min = 50;
+            RelBPMMetadata.Max = 200;
 
             SettingsMetadata BPMMetadata = new SettingsMetadata(ESettingsRegisterType.USER, "General",
                 "Beats per Minute", "BeatSyncPlugin.BPM", "Set the currend BPM", null);
@@ -231,7 +231,7 @@ namespace BeatSyncPlugin
             
             // The default of 100 corresponds to a factor of 1. The metadata limits are narrower
             // than the 20..999 range that relBPM accepts.
-            SettingManager.registerSetting(LRelMetadata, 100);
+            SettingManager.registerSetting(RelBPMMetadata, 100);
             SettingManager.registerSetting(BPMMetadata, 100);
 
             SettingManager.SettingChanged += new SettingEvent(MySettingsHandler);
